@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using BepInEx;
+using DG.Tweening;
+using HarmonyLib;
+using Newtonsoft.Json;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace WheelOfJalnovia
+{
+    /// <summary>
+    /// one entry of the history file per run that ends while a roll is in play, written whether or
+    /// not that run counts towards a leg
+    /// </summary>
+    public class RunRecord
+    {
+        public DateTime ended;
+        public string gamemode;
+        public bool won;
+        public float seconds;
+        public float height;
+        public float score;
+
+        public List<WheelResult> results;
+        public List<string> route;
+        public List<string> visited;
+        public List<string> offRoute;
+    }
+
+    public static class History
+    {
+        public static readonly string FilePath = Path.Combine(Paths.ConfigPath, "obrotor.whiteknuckle.wheelofwuck.history.json");
+
+        public static void Record(Roll roll, bool won, float seconds, float height, float score)
+        {
+            // the whole history is read, added to and written back on every record, so the file
+            // grows by one entry per run
+            List<RunRecord> all = File.Exists(FilePath)
+                ? JsonConvert.DeserializeObject<List<RunRecord>>(File.ReadAllText(FilePath))
+                : new List<RunRecord>();
+
+            RunRecord rec = new RunRecord();
+            {
+                rec.ended = DateTime.Now;
+                // the trimmed name of the base gamemode wins; the roll's gamemode is only used
+                // when there is no base gamemode
+                rec.gamemode = CL_GameManager.GetBaseGamemode()?.gamemodeName.Trim() ?? roll.gamemode;
+                rec.won = won;
+                rec.seconds = seconds;
+                rec.height = height;
+                rec.score = score;
+                rec.results = roll.results;
+                rec.route = roll.route;
+                rec.visited = roll.visited;
+                rec.offRoute = roll.offRoute;
+            };
+            all.Add(rec);
+
+            string json = "";
+            json = JsonConvert.SerializeObject(all, Formatting.Indented);
+            File.WriteAllText(FilePath, json);
+
+            // the run number is the entry count after adding, so the first recorded run logs as
+            // run 1
+            Plugin.Logger.LogInfo(string.Format("run {0} written to the history: {1} after {2:0}s at {3:0}m", all.Count, won ? "won" : "died", seconds, height));
+        }
+    }
+}
