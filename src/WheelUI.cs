@@ -440,7 +440,7 @@ public class WheelUI : MonoBehaviour
         Close();
     }
 
-    public static UI_LerpOpen Lerp(GameObject panel, Vector3 startScale, float fadeIn, float fadeOut)
+    public static UI_LerpOpen Lerp(GameObject panel, Vector3 startScale, float fadeIn = .3f, float fadeOut = .3f)
     {
         panel.SetActive(false); // Awake happens on SetActive, so everything else waits for it
         panel.AddComponent<CanvasGroup>();
