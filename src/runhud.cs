@@ -172,10 +172,11 @@ namespace WheelOfJalnovia
             {
                 if (!roll.chimneyLooped)
                 {
+                    // the next leg clears the progress, so the loop is marked after it
+                    roll.NextLeg();
                     roll.chimneyLooped = true;
                     roll.Save();
                     Plugin.Logger.LogInfo("one loop of the Chimney is done");
-                    roll.NextLeg();
                 }
                 else Plugin.Logger.LogInfo("another loop of the Chimney is done");
                 if (!asking) StartCoroutine(AskAfterLoop(roll));
@@ -276,7 +277,7 @@ namespace WheelOfJalnovia
                 if (level == null) return -1;
                 var name = level.levelName;
                 if (name == "M3_Habitation_Lab_Ending") hasEnd = true;
-                if (name.StartsWith("M3_Habitation_Lab_0"))
+                if (name.StartsWith("M3_Habitation_Lab_0") || name.StartsWith("M3_Habitation_Lab_1"))
                 {
                     total++;
                     if (ladderLabs.Contains(name)) withLadder++;
