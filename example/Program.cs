@@ -37,7 +37,18 @@ public static class Program
 
     public static int Main(string[] args)
     {
-        string gameDir = Path.GetFullPath(args.Length > 0 ? args[0] : ".");
+        Start(Path.GetFullPath(args.Length > 0 ? args[0] : "."));
+        // the player's part
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            Run(line);
+        }
+        return 0;
+    }
+
+    public static void Start(string gameDir)
+    {
         string configDir = Path.Combine(gameDir, "BepInEx", "config");
         Directory.CreateDirectory(configDir);
 
@@ -50,35 +61,33 @@ public static class Program
         // the game's part
         GameStart.Boot(gameDir);
         Engine.RunFrame();
+    }
 
-        // the player's part
-        string line;
-        while ((line = Console.ReadLine()) != null)
+    // one command line of the player's
+    public static void Run(string line)
+    {
+        line = line.Trim();
+        if (line == "" || line.StartsWith("#"))
         {
-            line = line.Trim();
-            if (line == "" || line.StartsWith("#"))
-            {
-                continue;
-            }
-            Console.WriteLine("> " + line);
-            int space = line.IndexOf(' ');
-            string name = (space < 0 ? line : line.Substring(0, space)).ToLowerInvariant();
-            string arg = space < 0 ? "" : line.Substring(space + 1).Trim();
-            if (!commands.TryGetValue(name, out Action<string> command))
-            {
-                Say("unknown command '" + name + "' (commands: " + string.Join(", ", commands.Keys) + ")");
-                continue;
-            }
-            try
-            {
-                command(arg);
-            }
-            catch (Exception e)
-            {
-                Say("the command failed: " + e);
-            }
+            return;
         }
-        return 0;
+        Console.WriteLine("> " + line);
+        int space = line.IndexOf(' ');
+        string name = (space < 0 ? line : line.Substring(0, space)).ToLowerInvariant();
+        string arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+        if (!commands.TryGetValue(name, out Action<string> command))
+        {
+            Say("unknown command '" + name + "' (commands: " + string.Join(", ", commands.Keys) + ")");
+            return;
+        }
+        try
+        {
+            command(arg);
+        }
+        catch (Exception e)
+        {
+            Say("the command failed: " + e);
+        }
     }
 
     public static void Say(string message)
