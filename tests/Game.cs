@@ -33,6 +33,7 @@ namespace WheelOfJalnovia.Tests
             Plugin.ShowHud.Value = true;
             Plugin.RestartOnSkip.Value = true;
             Plugin.HudPosition.Value = HudCorner.TopRight;
+            Plugin.HudScale.Value = 0.75f;
             StatManager.saveData = StatManager.SaveData.New();
             foreach (string unlock in unlocks)
             {
