@@ -54,7 +54,6 @@ namespace UnityEngine
             pixels = (Color[])colors.Clone();
         }
 
-        public Color[] GetPixels() => (Color[])pixels.Clone();
 
         // Nothing to upload here.
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
