@@ -31,18 +31,12 @@ namespace UnityEngine
     {
         Color[] pixels;
 
-        public TextureFormat format { get; private set; }
-
-        // An empty texture, for placeholder assets.
-        public Texture2D() : this(0, 0) { }
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
             pixels = new Color[width * height];
         }
 
@@ -54,7 +48,6 @@ namespace UnityEngine
             pixels = (Color[])colors.Clone();
         }
 
-
         // Nothing to upload here.
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
@@ -62,32 +55,15 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        // In pixels from the rect's bottom left, as Unity's.
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
         {
-            return new Sprite
-            {
-                texture = texture,
-                rect = rect,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit,
-            };
+            return new Sprite { texture = texture };
         }
     }
 
     public class Material : Object
     {
-        public Material() { }
-
-        public Material(Material source)
-        {
-            if (source != null)
-                name = source.name;
-        }
     }
 
     public class AudioClip : Object

@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -64,7 +63,6 @@ namespace UnityEngine
             if (!(obj is null) && !obj.destroyed && !Engine.pendingDestroy.Contains(obj))
                 Engine.pendingDestroy.Add(obj);
         }
-
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -311,7 +309,6 @@ namespace UnityEngine
             list.Remove(this);
             list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
         }
-
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }

@@ -418,7 +418,6 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 
-
         internal static void BeginFrame()
         {
             down = pressed;
