@@ -28,6 +28,8 @@ namespace WheelOfJalnovia.Tests
         public void LiveLeavesOutWonUntickedWeightlessAndLockedEntries()
         {
             Start();
+            // Competitive ticked on is still locked
+            WheelPicks.Set(Game.Wheel("difficulty"), Game.Wheel("difficulty").entries[3], true);
             Assert.Equal(new[] { "Normal", "Hardmode", "Iron Knuckle" }, Live("difficulty"));
             Won("difficulty", "Hardmode");
             WheelPicks.Set(Game.Wheel("difficulty"), Game.Wheel("difficulty").entries[0], false);
@@ -42,7 +44,9 @@ namespace WheelOfJalnovia.Tests
         public void TheGamemodeDecidesWhatIsOffered()
         {
             Start();
-            Assert.Empty(Live("route", "Endless"));
+            M_Gamemode endless = GameContent.Find("Endless");
+            Assert.False(WheelLogic.Offered(Game.Wheel("route"), endless));
+            Assert.False(WheelLogic.Offered(Game.Wheel("difficulty").entries[2], endless));
             Assert.Equal(new[] { "Normal", "Hardmode" }, Live("difficulty", "Endless"));
         }
 
@@ -64,6 +68,9 @@ namespace WheelOfJalnovia.Tests
             Assert.Equal(new[] { "Climbing Rope" }, Live("trinket"));
             Won("bindings", "Heavy Pack");
             Assert.Equal(new[] { "Climbing Rope", "Pitons" }, Live("trinket"));
+            // the last win that mentions a setting decides it
+            Won("difficulty", "Normal");
+            Assert.Equal(new[] { "Climbing Rope", "Pitons", "Rock Hammer" }, Live("trinket"));
         }
 
         [Fact]
@@ -107,6 +114,8 @@ namespace WheelOfJalnovia.Tests
             roll.PlanLegs();
             Assert.Equal(new List<List<string>> { new() { "chimney" }, new() { "sink" } }, roll.legs);
             Assert.True(roll.LegDone());
+            Assert.True(roll.NextLeg());
+            Assert.False(roll.NextLeg());
 
             roll.route = new List<string> { "ladder", "hotzone" };
             roll.PlanLegs();
@@ -122,6 +131,9 @@ namespace WheelOfJalnovia.Tests
             Assert.True(roll.Visit("infested"));
             Assert.False(roll.Visit("infested"));
             Assert.Equal(new[] { "infested" }, roll.offRoute);
+            Roll campaign = new Roll();
+            Assert.True(campaign.Visit("infested"));
+            Assert.Empty(campaign.offRoute);
             Assert.Equal(new[] { "duct" }, roll.Arrive("m3_habitation_shaft_04"));
             Assert.Empty(roll.Arrive("title:Service Shaft"));
             Assert.Equal(new[] { "hotzone" }, roll.Arrive("Infested"));
@@ -129,6 +141,19 @@ namespace WheelOfJalnovia.Tests
             Assert.Equal("ladder", Roll.RouteKey("sink", "rotten-duct", "Ladder"));
             Assert.Equal("sink", Roll.RouteKey("sink", "rotten-duct", "Campaign"));
             Assert.Equal("duct", Roll.RouteKey("Silos", "rotten-duct", "Campaign"));
+        }
+
+        [Fact]
+        public void TheSaveMatchesTheRollAndTheChimneyItsOwnSettings()
+        {
+            Start();
+            StatManager.saveData.SetupGamemode("Chimney");
+            StatManager.saveData.SetSetting("Chimney", "hardmode", true);
+            Roll roll = new Roll { gamemode = "Campaign", route = { "chimney" }, chimneySettings = { "hardmode" } };
+            Assert.True(roll.MatchesSave(GameContent.Find("Chimney")));
+            Assert.True(roll.MatchesSave(Campaign));
+            roll.activeTrinkets.Add("Trinket_Rope");
+            Assert.False(roll.MatchesSave(Campaign));
         }
 
         [Fact]
