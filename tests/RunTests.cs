@@ -34,6 +34,8 @@ namespace WheelOfJalnovia.Tests
         {
             Game.Fresh();
             Save.SetSetting("Campaign", "ironknuckle", true);
+            // a second roll keeps the setup from before the first
+            Game.Rolled("Hardmode", "Ladder");
             Game.Rolled("Hardmode", "Ladder");
             Assert.Equal(new[] { "hardmode" }, Save.GetGameMode("Campaign").activeSettings);
 
@@ -72,7 +74,8 @@ namespace WheelOfJalnovia.Tests
         public void PlayLoadsTheChimneyFirst()
         {
             Game.Fresh("ACH_CHIMNEY", "unlockedsink");
-            Game.Rolled("Normal", "Chimney and Sink");
+            Game.Rolled("Hardmode", "Chimney and Sink");
+            Assert.Equal(new[] { "hardmode" }, Save.GetGameMode("Chimney").activeSettings);
             Game.Do("click PLAY");
             Assert.Equal("Game-Chimney", SceneManager.GetActiveScene().name);
             Assert.True(Roll.Current.inPlay);
@@ -103,12 +106,14 @@ namespace WheelOfJalnovia.Tests
         [Fact]
         public void RegionsBranchesAndTheLadderGamemodeMarkTheRoute()
         {
-            Game.Fresh("unlockedsink");
-            Game.Rolled("Normal", "Sink");
-            Game.Do("click PLAY", "region sink", "branch Nest_HotZone_A", "region Silos", "subregion rotten-duct", "gamemode Ladder");
+            Game.Fresh("hasvisited-deadmans-handle");
+            Plugin.RestartOnSkip.Value = false;
+            Game.Rolled("Normal", "Duct");
+            Game.Do("click PLAY", "title Habitation | Service Shaft", "region sink", "branch Nest_HotZone_A", "region Silos", "subregion rotten-duct", "gamemode Ladder");
+            Assert.Equal(new[] { "duct" }, Roll.Current.skipped);
             Assert.Equal(new[] { "sink", "hotzone", "duct", "ladder" }, Roll.Current.visited);
-            Assert.Equal(new[] { "hotzone", "duct", "ladder" }, Roll.Current.offRoute);
-            Assert.Contains("Off route: Hot Zone, Duct, Ladder", Game.Screen());
+            Assert.Equal(new[] { "sink", "hotzone", "ladder" }, Roll.Current.offRoute);
+            Assert.Contains("Off route: Sink, Hot Zone, Ladder", Game.Screen());
         }
 
         [Fact]

@@ -111,6 +111,9 @@ namespace WheelOfJalnovia.Tests
             Game.Do("click Normal");
             Assert.False(WheelPicks.IsEnabled(Game.Wheel("difficulty"), Game.Wheel("difficulty").entries[0]));
             Assert.Contains("Normal", File.ReadAllText(WheelPicks.FilePath));
+            // back at its default, the pick is dropped
+            Game.Do("click Normal");
+            Assert.DoesNotContain("difficulty", File.ReadAllText(WheelPicks.FilePath));
 
             Game.Do("click 1 binding", "click 2 bindings", "click No bindings");
             Assert.Contains("At least one entry has to stay on for Bindings.", Game.Screen());
