@@ -135,7 +135,7 @@ namespace BepInEx.Configuration
             get => value;
             set
             {
-                T clamped = description.AcceptableValues == null ? value : (T)description.AcceptableValues.Clamp(value);
+                T clamped = Clamped(value);
                 if (Equals(this.value, clamped))
                     return;
                 this.value = clamped;
@@ -146,8 +146,10 @@ namespace BepInEx.Configuration
         internal override object BoxedValue
         {
             get => value;
-            set => this.value = description.AcceptableValues == null ? (T)value : (T)description.AcceptableValues.Clamp(value);
+            set => this.value = Clamped(value);
         }
+
+        T Clamped(object raw) => description.AcceptableValues == null ? (T)raw : (T)description.AcceptableValues.Clamp(raw);
     }
 
     public class ConfigFile
