@@ -130,9 +130,10 @@ public static class View
             return;
         }
         TMP_Text own = go.GetComponent<TMP_Text>();
-        if (own != null && own.enabled && Clean(own.text) != "")
+        string shown = own != null && own.enabled ? Clean(own.text) : "";
+        if (shown != "")
         {
-            items.Add(new Item { canvas = canvas, control = own, label = Clean(own.text) });
+            items.Add(new Item { canvas = canvas, control = own, label = shown });
         }
         foreach (Transform child in at)
         {
