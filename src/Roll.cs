@@ -405,7 +405,8 @@ namespace WheelOfJalnovia
             }
             else
             {
-                onRoute = Route.Contains(key);
+                // the Chimney stays on the route for every leg of a roll that has it
+                onRoute = Route.Contains(key) || key == "chimney" && HasRoute(key);
             }
             if (!onRoute)
             {

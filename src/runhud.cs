@@ -165,12 +165,12 @@ namespace WheelOfJalnovia
             Skipped(roll, roll.Arrive(level));
             if (campaign != null) Skipped(roll, roll.Arrive(campaign));
 
-            // entering the Chimney's loop room is one loop done; the first one also ends this leg,
-            // and each entry asks whether to keep climbing
+            // entering the Chimney's loop room is one loop done; the first one also ends the
+            // Chimney's leg, and each entry asks whether to keep climbing
             var loopRoom = level != null && level.StartsWith("MX_Chimney_LoopRoom") && roll.route.Contains("chimney");
             if (loopRoom && !inLoopRoom)
             {
-                if (!roll.chimneyLooped)
+                if (!roll.chimneyLooped && roll.Route.Contains("chimney"))
                 {
                     // the next leg clears the progress, so the loop is marked after it
                     roll.NextLeg();

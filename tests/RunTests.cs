@@ -156,12 +156,19 @@ namespace WheelOfJalnovia.Tests
         {
             Game.Fresh("ACH_CHIMNEY");
             Roll roll = Game.Rolled("Normal", "The Long Way");
-            Game.Do("click PLAY", "level MX_Chimney_LoopRoom_A", "wait 1");
+            Game.Do("click PLAY", "region chimney", "level MX_Chimney_LoopRoom_A", "wait 1");
             Assert.Equal(1, roll.leg);
             Assert.Contains("ONE LOOP OF THE CHIMNEY DONE.", Game.Screen());
+            Assert.Empty(roll.offRoute);
             Game.Do("key F3", "wait 1", "level MX_Chimney_Climb", "level MX_Chimney_LoopRoom_A", "wait 1");
             Assert.Equal(1, roll.leg);
             Assert.True(CL_GameManager.IsInGame());
+
+            // another Chimney run of the roll asks again without moving past the Ladder's run
+            Game.Do("key F6", "wait 2", "click MAIN MENU", "click PLAY", "region chimney", "level MX_Chimney_LoopRoom_A", "wait 1");
+            Assert.Equal(1, roll.leg);
+            Assert.Contains("ONE LOOP OF THE CHIMNEY DONE.", Game.Screen());
+            Assert.DoesNotContain("Off route", Game.Screen());
         }
 
         [Fact]
