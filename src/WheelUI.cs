@@ -425,7 +425,10 @@ public class WheelUI : MonoBehaviour
 
             // Reset throws this pass away and starts over; anything else closes.
             if (resetPressed)
+            {
+                wasReset = true;
                 continue;
+            }
             break;
         }
 

@@ -83,6 +83,14 @@ namespace WheelOfJalnovia.Tests
             Assert.DoesNotContain("Difficulty: Normal", screen);
             Assert.Empty(WheelLogic.wins);
             Assert.Null(Roll.Current);
+
+            // a RESET once everything is picked doesn't preview the pass it threw away
+            Game.Only("route", "Ladder");
+            Game.Only("bindingcount", "No bindings");
+            Game.Only("trinket", "Climbing Rope");
+            Game.Do("click CANCEL", "click The Wheel", "click SPIN", "wait 8", "click NEXT", "wait 1", "click RESET", "wait 1");
+            Assert.Contains("[SPIN]", Game.Screen());
+            Assert.DoesNotContain("Route: Ladder", Game.Screen());
         }
 
         [Fact]
