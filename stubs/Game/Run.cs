@@ -31,6 +31,8 @@ public class CL_GameManager : MonoBehaviour
     float bestHeight;
     float reviveUntil = -1f;
     bool ended;
+    // the run's Hardmode, taken when it starts
+    bool hardmode;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
@@ -41,6 +43,7 @@ public class CL_GameManager : MonoBehaviour
         if (CL_SaveManager.loadSessionSaveOnLoad && saved != null)
         {
             CL_SaveManager.isSavedRun = true;
+            hardmode = saved.hardmode;
             runTime = saved.seconds;
             height = bestHeight = saved.height;
             Debug.Log("the saved " + baseGamemode.gamemodeName + " run continues at " + bestHeight.ToString("0") + " m");
@@ -49,6 +52,7 @@ public class CL_GameManager : MonoBehaviour
         {
             // a new run takes the place of a saved one
             CL_SaveManager.isSavedRun = false;
+            hardmode = baseGamemode.HasActiveSetting("hardmode");
             CL_SaveManager.RunEnded(baseGamemode.gamemodeName, IsHardmode());
             Debug.Log("a " + baseGamemode.gamemodeName + " run starts");
         }
@@ -95,6 +99,10 @@ public class CL_GameManager : MonoBehaviour
 
     public static bool IsHardmode()
     {
+        if (gMan != null)
+        {
+            return gMan.hardmode;
+        }
         M_Gamemode mode = GetBaseGamemode();
         return mode != null && mode.HasActiveSetting("hardmode");
     }
@@ -130,9 +138,11 @@ public class CL_GameManager : MonoBehaviour
         bestHeight = Mathf.Max(bestHeight, metres);
     }
 
+    // the player comes back where the run was saved, before any named place
     public void Revive()
     {
         reviveUntil = Time.unscaledTime + 1f;
+        WorldLoader.instance.ClearPlace();
         Debug.Log("the player is revived");
     }
 
@@ -146,7 +156,7 @@ public class CL_GameManager : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void RestartScene()
     {
-        if (CL_SaveManager.isSavedRun && CL_SaveManager.HasSessionSave(gamemode.gamemodeName, gamemode.HasActiveSetting("hardmode")))
+        if (CL_SaveManager.isSavedRun && CL_SaveManager.HasSessionSave(gamemode.gamemodeName, hardmode))
         {
             CL_SaveManager.loadSessionSaveOnLoad = true;
         }
@@ -240,6 +250,13 @@ public class WorldLoader : MonoBehaviour
     public LevelInfo GetCurrentLevel()
     {
         return currentLevel;
+    }
+
+    public void ClearPlace()
+    {
+        currentRegion = null;
+        currentSubregion = null;
+        currentLevel = null;
     }
 
     public void EnterRegion(string name)
