@@ -31,7 +31,9 @@ public static class View
                 string head = "  == " + last.name + " (order " + last.sortingOrder + ")";
                 if (last.name == "WheelOfJalnovia_Hud")
                 {
-                    head += " corner " + WheelOfJalnovia.Plugin.HudPosition.Value + ", scale " + WheelOfJalnovia.Plugin.HudScale.Value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+                    // as the panel was built: its pivot is its corner
+                    RectTransform panel = (RectTransform)last.transform.GetChild(0);
+                    head += " corner " + (panel.pivot.y > 0.5f ? "Top" : "Bottom") + (panel.pivot.x > 0.5f ? "Right" : "Left") + ", scale " + panel.localScale.x.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 Console.WriteLine(head);
             }
@@ -62,9 +64,12 @@ public static class View
 
     public static void Click(string label)
     {
-        // the last match is the one drawn on top: canvases go by sorting order, and within one the
-        // later in the hierarchy is drawn over the earlier
-        Item hit = Items().LastOrDefault(i => (i.control is Button || i.control is Toggle) && string.Equals(i.label, label.Trim(), StringComparison.OrdinalIgnoreCase));
+        // only the topmost shown canvas that takes clicks (one with a GraphicRaycaster) gets them, as
+        // it covers the ones beneath; the last match is the one drawn on top: canvases go by sorting
+        // order, and within one the later in the hierarchy is drawn over the earlier
+        List<Item> items = Items();
+        Canvas top = items.Select(i => i.canvas).LastOrDefault(c => c.GetComponent<GraphicRaycaster>() != null);
+        Item hit = items.LastOrDefault(i => i.canvas == top && (i.control is Button || i.control is Toggle) && string.Equals(i.label, label.Trim(), StringComparison.OrdinalIgnoreCase));
         if (hit == null)
         {
             Program.Say("no shown button or toggle called '" + label + "'");
