@@ -97,14 +97,10 @@ public class CL_GameManager : MonoBehaviour
         return gMan != null && !gMan.ended;
     }
 
+    // the run's own Hardmode; out of a run there is none
     public static bool IsHardmode()
     {
-        if (gMan != null)
-        {
-            return gMan.hardmode;
-        }
-        M_Gamemode mode = GetBaseGamemode();
-        return mode != null && mode.HasActiveSetting("hardmode");
+        return gMan != null && gMan.hardmode;
     }
 
     public static string GetGamemodeName(bool includeHardmode, bool useBase)
