@@ -38,10 +38,17 @@ namespace WheelOfJalnovia
         public static void Record(Roll roll, bool won, float seconds, float height, float score)
         {
             // the whole history is read, added to and written back on every record, so the file
-            // grows by one entry per run
-            List<RunRecord> all = File.Exists(FilePath)
-                ? JsonConvert.DeserializeObject<List<RunRecord>>(File.ReadAllText(FilePath))
-                : new List<RunRecord>();
+            // grows by one entry per run; an empty or unreadable file starts a new history
+            List<RunRecord> all = null;
+            try
+            {
+                if (File.Exists(FilePath)) all = JsonConvert.DeserializeObject<List<RunRecord>>(File.ReadAllText(FilePath));
+            }
+            catch (Exception e)
+            {
+                Plugin.Logger.LogWarning($"could not read {FilePath}, starting a new history: {e.Message}");
+            }
+            all ??= new List<RunRecord>();
 
             RunRecord rec = new RunRecord();
             {

@@ -192,13 +192,15 @@ namespace WheelOfJalnovia.Tests
             roll.leg = 1;
             Game.Do("click PLAY", "gamemode Ladder", "climb 40", "die");
             Assert.Equal(1, roll.leg);
+            Assert.Equal(40f, History().Single().height);
+            // a history cut short by an interrupted write
+            File.WriteAllText(WheelOfJalnovia.History.FilePath, "[{\"won\": fal");
             Game.Do("restart", "gamemode Ladder", "level M3_Habitation_LadderWarp_Loop", "die");
             Assert.Equal(2, roll.leg);
             Game.Do("restart", "branch Nest_HotZone_B", "win");
             List<RunRecord> runs = History();
-            Assert.Equal(new[] { false, false, true }, runs.Select(r => r.won));
-            Assert.Equal(40f, runs[0].height);
-            Assert.Equal(new[] { "hotzone" }, runs[2].visited);
+            Assert.Equal(new[] { false, true }, runs.Select(r => r.won));
+            Assert.Equal(new[] { "hotzone" }, runs[1].visited);
         }
     }
 }
