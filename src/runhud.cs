@@ -342,6 +342,8 @@ namespace WheelOfJalnovia
                 roll.Save();
                 Plugin.Logger.LogInfo("revived from a save, the " + names + " can be taken again");
             }
+            // a chimney loop card this one replaced can no longer be answered, so it is taken as staying
+            if (asking) asked = 1;
             killing = false;
         }
 
