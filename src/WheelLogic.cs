@@ -271,7 +271,7 @@ public static class WheelLogic
             foreach (var pair in entry.settings)
             {
                 GamemodeSetting setting = RunSetup.FindSetting(mode, pair.Key);
-                if (setting == null)
+                if (setting == null && pair.Value)
                 {
                     return $"{mode.gamemodeName} has no setting called {pair.Key}";
                 }
