@@ -149,6 +149,7 @@ public class WheelUI : MonoBehaviour
     {
         StopFades(gameObject);
         ClearWheel();
+        DestroySprite(pointer.GetComponent<Image>().sprite);
         EventSystem.current?.SetSelectedGameObject(selectedBefore);
         // Close has already cleared Current if it ran; this covers the object being destroyed some
         // other way.
