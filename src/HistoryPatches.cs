@@ -2,13 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using BepInEx;
-using DG.Tweening;
-using HarmonyLib;
 using Newtonsoft.Json;
-using TMPro;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 namespace WheelOfJalnovia
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using BepInEx;
 using Newtonsoft.Json;
-using UnityEngine;
 
 namespace WheelOfJalnovia
 {

@@ -3,9 +3,6 @@ namespace WheelOfJalnovia;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// The numbers behind a spin: what a rolled win is worth, which entries are still up for grabs

@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using BepInEx;
 using Newtonsoft.Json;
-using TMPro;
-using UnityEngine;
-using UnityEngine.EventSystems;
 
 /// <summary>
 /// What you've told the wheel to leave out, or to put back in when it normally doesn't.
