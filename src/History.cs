@@ -45,25 +45,21 @@ namespace WheelOfJalnovia
             all ??= new List<RunRecord>();
 
             RunRecord rec = new RunRecord();
-            {
-                rec.ended = DateTime.Now;
-                // the trimmed name of the base gamemode wins; the roll's gamemode is only used
-                // when there is no base gamemode
-                rec.gamemode = CL_GameManager.GetBaseGamemode()?.gamemodeName.Trim() ?? roll.gamemode;
-                rec.won = won;
-                rec.seconds = seconds;
-                rec.height = height;
-                rec.score = score;
-                rec.results = roll.results;
-                rec.route = roll.route;
-                rec.visited = roll.visited;
-                rec.offRoute = roll.offRoute;
-            };
+            rec.ended = DateTime.Now;
+            // the trimmed name of the base gamemode wins; the roll's gamemode is only used
+            // when there is no base gamemode
+            rec.gamemode = CL_GameManager.GetBaseGamemode()?.gamemodeName.Trim() ?? roll.gamemode;
+            rec.won = won;
+            rec.seconds = seconds;
+            rec.height = height;
+            rec.score = score;
+            rec.results = roll.results;
+            rec.route = roll.route;
+            rec.visited = roll.visited;
+            rec.offRoute = roll.offRoute;
             all.Add(rec);
 
-            string json = "";
-            json = JsonConvert.SerializeObject(all, Formatting.Indented);
-            File.WriteAllText(FilePath, json);
+            File.WriteAllText(FilePath, JsonConvert.SerializeObject(all, Formatting.Indented));
 
             // the run number is the entry count after adding, so the first recorded run logs as
             // run 1

@@ -19,14 +19,9 @@ namespace WheelOfJalnovia
                 return;
             }
 
-            string name = "";
-            name = ButtonName;
-
             // a clone of Play, placed straight after it
             GameObject go = Object.Instantiate(picker.playButton.gameObject, parent);
-            {
-                go.name = name;
-            }
+            go.name = ButtonName;
             go.transform.SetSiblingIndex(picker.playButton.transform.GetSiblingIndex() + 1);
             foreach (UI_FirstSelect sel in go.GetComponents<UI_FirstSelect>())
             {

@@ -83,7 +83,7 @@ namespace WheelOfJalnovia
             // the progress. leg starts at 0, so after the first leg it is 1 and the log says run 1
             if (counted && roll.LegDone() && roll.NextLeg())
             {
-                Plugin.Logger.LogInfo("run " + roll.leg + " of the roll is done, the next run goes " + string.Join(" > ", roll.Route.ConvertAll(Roll.Label).ToArray()));
+                Plugin.Logger.LogInfo("run " + roll.leg + " of the roll is done, the next run goes " + string.Join(" > ", roll.Route.ConvertAll(Roll.Label)));
             }
         }
     }

@@ -62,11 +62,9 @@ namespace WheelOfJalnovia
             harmony.PatchAll();
 
             GameObject root = new GameObject("WheelOfJalnovia");
-            {
-                // HideAndDontSave and DontDestroyOnLoad keep the RunHud host alive across scene
-                // loads and out of the hierarchy
-                root.hideFlags = HideFlags.HideAndDontSave;
-            }
+            // HideAndDontSave and DontDestroyOnLoad keep the RunHud host alive across scene
+            // loads and out of the hierarchy
+            root.hideFlags = HideFlags.HideAndDontSave;
             DontDestroyOnLoad(root);
             root.AddComponent<RunHud>();
 

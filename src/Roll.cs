@@ -147,7 +147,7 @@ namespace WheelOfJalnovia
         /// place that starts with the rest, ignoring case; every other name is compared whole with
         /// Utils.Same
         /// </summary>
-        private static System.Collections.Generic.Dictionary<string, string[]> skipPoints = new System.Collections.Generic.Dictionary<string, string[]>
+        private static Dictionary<string, string[]> skipPoints = new Dictionary<string, string[]>
         {
             { "sink", new string[] { "Deep Storage" } },
             { "chute", new string[] { "Drainage System", "Waste Heap", "Pipe Organ" } },
@@ -173,7 +173,7 @@ namespace WheelOfJalnovia
         };
 
         // names to show for each route
-        private static System.Collections.Generic.Dictionary<string, string> routeLabels = new System.Collections.Generic.Dictionary<string, string>
+        private static Dictionary<string, string> routeLabels = new Dictionary<string, string>
         {
             { "sink", "Sink" },
             { "chute", "Chute" },
@@ -299,11 +299,7 @@ namespace WheelOfJalnovia
                     shown = false;
                 }
             }
-            if (shown)
-            {
-                return true;
-            }
-            return false;
+            return shown;
         }
 
         // false once the whole roll is covered

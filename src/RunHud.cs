@@ -68,7 +68,7 @@ namespace WheelOfJalnovia
                 lines.Add("<color=#AAAAAA>Path:</color> " + string.Join(" > ", parts));
             }
             if (roll.offRoute.Count > 0)
-                lines.Add("<color=#FF5555>Off route: " + string.Join(", ", roll.offRoute.ConvertAll((Converter<string, string>)Roll.Label)) + "</color>");
+                lines.Add("<color=#FF5555>Off route: " + string.Join(", ", roll.offRoute.ConvertAll(Roll.Label)) + "</color>");
             return string.Join("\n", lines);
         }
 
@@ -298,7 +298,6 @@ namespace WheelOfJalnovia
                 roll.Save();
                 Plugin.Logger.LogInfo("no room with the ladder in this run's delta lab");
                 if (Plugin.RestartOnSkip.Value && !killing) LadderRestart();
-                return;
             }
         }
 
@@ -359,7 +358,7 @@ namespace WheelOfJalnovia
 
         void Notice(string message)
         {
-            if (notice != null && notice) Destroy(notice);
+            if (notice != null) Destroy(notice);
             notice = new GameObject("WheelOfJalnovia_Notice");
             // kept across a level load, so the card can still fade out after one
             DontDestroyOnLoad(notice);

@@ -92,7 +92,7 @@ public static class RunSetup
             {
                 warnings.Add($"{trinket.title} is still locked.");
             }
-            else if (trinket.settingBlacklist.Exists(new Predicate<string>(mode.HasActiveSetting)))
+            else if (trinket.settingBlacklist.Exists(mode.HasActiveSetting))
             {
                 warnings.Add($"{trinket.title} can't be used with the chosen settings.");
             }
@@ -103,7 +103,7 @@ public static class RunSetup
             }
         }
         // Only a warning: the trinkets are still written to the save.
-        if (budget < 0 && warnings != null)
+        if (budget < 0)
         {
             warnings.Add("Too expensive! Take off some trinkets before playing the run.");
         }

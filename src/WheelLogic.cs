@@ -207,7 +207,7 @@ public static class WheelLogic
             {
                 continue;
             }
-            if (entry.route != null && Rolled("ironknuckle") && entry.route.Exists(new Predicate<string>(shortcuts.Contains)))
+            if (entry.route != null && Rolled("ironknuckle") && entry.route.Exists(shortcuts.Contains))
             {
                 Plugin.Logger.LogInfo($"{entry.text} stays off the {wheel.title} wheel: no shortcuts in Iron Knuckle");
                 continue;

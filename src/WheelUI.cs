@@ -475,7 +475,7 @@ public class WheelUI : MonoBehaviour
     public static IEnumerator Later(GameObject gone, float seconds)
     {
         yield return new WaitForSecondsRealtime(seconds);
-        WheelUI.StopFades(gone);
+        StopFades(gone);
         Destroy(gone);
     }
 
@@ -942,7 +942,7 @@ public class WheelUI : MonoBehaviour
     {
         // FindObjectsOfTypeAll also returns prefabs and other assets, whose scene has no name, so
         // only a picker in a loaded scene is copied.
-        var source = System.Array.Find(Resources.FindObjectsOfTypeAll<UI_TrinketPicker>(), p => p.gameObject.scene.name != null && p.playButton != null);
+        var source = Array.Find(Resources.FindObjectsOfTypeAll<UI_TrinketPicker>(), p => p.gameObject.scene.name != null && p.playButton != null);
         var obj = Instantiate(source.playButton.gameObject, parent);
         obj.name = name;
         foreach (var pick in obj.GetComponents<UI_FirstSelect>())
