@@ -270,9 +270,9 @@ namespace WheelOfJalnovia
             // after the rest
             if (rest.Contains("hotzone") && rest.Contains("ladder"))
             {
-                List<string> out1 = new List<string>(rest);
-                out1.Remove("hotzone");
-                legs.Add(out1);
+                List<string> withoutHotZone = new List<string>(rest);
+                withoutHotZone.Remove("hotzone");
+                legs.Add(withoutHotZone);
                 legs.Add(new List<string> { "hotzone" });
             }
             else if (legs.Count > 0)
@@ -287,7 +287,7 @@ namespace WheelOfJalnovia
         public bool LegDone()
         {
             // a leg with nothing but the Chimney, or an empty one, is done at once
-            bool shown = true;
+            bool done = true;
             foreach (string key in Route)
             {
                 if (key == "chimney")
@@ -296,10 +296,10 @@ namespace WheelOfJalnovia
                 }
                 if (!visited.Contains(key))
                 {
-                    shown = false;
+                    done = false;
                 }
             }
-            return shown;
+            return done;
         }
 
         // false once the whole roll is covered

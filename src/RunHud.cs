@@ -133,8 +133,8 @@ namespace WheelOfJalnovia
             rt.anchoredPosition = new Vector2(right ? -24 : 24, top ? -24 : 24);
             rt.localScale = Vector3.one * builtScale;
 
-            var border = back.AddComponent<ContentSizeFitter>();
-            border.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+            var fitter = back.AddComponent<ContentSizeFitter>();
+            fitter.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             var box = back.AddComponent<VerticalLayoutGroup>();
             box.childForceExpandHeight = false;
             box.childControlHeight = box.childControlWidth = true;

@@ -193,7 +193,7 @@ public static class WheelLogic
         }
         // The slack from the wins so far. A trinket is affordable while the slack minus its cost
         // stays at 0 or above: a slack of 1 rules out a cost of 2.
-        int bindings = Slack(mode);
+        int slack = Slack(mode);
         foreach (EntryDef entry in wheel.entries)
         {
             // Disabled, zero weight or not offered in this gamemode.
@@ -228,7 +228,7 @@ public static class WheelLogic
                     Plugin.Logger.LogInfo($"{entry.text} stays off the {wheel.title} wheel due to iron knuckle enabled");
                     continue;
                 }
-                if (trinket != null && !trinket.isBinding && bindings - trinket.cost < 0)
+                if (trinket != null && !trinket.isBinding && slack - trinket.cost < 0)
                 {
                     Plugin.Logger.LogInfo($"{entry.text} stays off the {wheel.title} wheel: not enough bindings to afford it");
                     continue;

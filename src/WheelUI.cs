@@ -690,8 +690,8 @@ public class WheelUI : MonoBehaviour
         for (var elapsed = 0f; elapsed < pullTime;)
         {
             var t = elapsed / pullTime;
-            var squiggle = 1 - t;
-            SetRotation(start + pullBack * (1 - squiggle * squiggle));
+            var remaining = 1 - t;
+            SetRotation(start + pullBack * (1 - remaining * remaining));
             yield return null;
             elapsed += Time.unscaledDeltaTime;
         }
