@@ -378,7 +378,7 @@ namespace WheelOfJalnovia
             t.rectTransform.anchoredPosition = new Vector2(0, 280);
             t.font = Utils.GetFont("Ticketing SDF GreyGlow");
             t.fontSize = 48f;
-            t.color = Utils.Hex("#FF2F39");
+            t.color = WheelUI.Red;
             t.alignment = TextAlignmentOptions.Center;
             t.raycastTarget = false;
             t.text = message;

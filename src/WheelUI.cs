@@ -885,7 +885,7 @@ public class WheelUI : MonoBehaviour
     // it, a coloured header bar with the title across it, and a hollow outline on top.
     public static Transform Panel(string name, Transform parent, Vector2 size, Vector2 position, string title, Color bar, Color line)
     {
-        var image = Image(name, parent, size, position, Frame, Utils.GetSprite("window_outline_circle_16px_outline"), pivot: null);
+        var image = Image(name, parent, size, position, Frame, Utils.GetSprite("window_outline_circle_16px_outline"));
         image.type = UnityEngine.UI.Image.Type.Sliced;
         image.pixelsPerUnitMultiplier = .5f;
         image.raycastTarget = true;
