@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using WheelOfJalnovia;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
