@@ -20,7 +20,6 @@ namespace WheelOfJalnovia
 		private Action onClose;
 		public static WheelSettings Current { get; private set; }
 		public static bool IsOpen => Current != null;
-		private bool _built;
 		private UI_LerpOpen lerp;
 		private bool closing;
 		private Coroutine warning;
@@ -47,7 +46,6 @@ namespace WheelOfJalnovia
 			Current.mode = mode;
 			Current.onClose = onClose;
 			Current.Build();
-			Current._built = true;
 			Current.lerp = WheelUI.Lerp(root.gameObject, new Vector3(0.95f, 0.95f, 1f));
 			Current.lerp.Show();
 		}
